@@ -2332,7 +2332,7 @@ namespace IT_DRFR
                         string[] files = System.IO.Directory.GetFiles(checkPath);
                         foreach (string file in files)
                         {
-                            if (file.StartsWith(checkPath + "DR"))
+                            if (Path.GetFileName(file).StartsWith("DR"))
                             {
                                 Cfg.ArqNfpLocal = file;
                             }
