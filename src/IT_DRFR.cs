@@ -1573,7 +1573,7 @@ namespace IT_DRFR
 
                         try
                         {
-                            if (ReturnDaruma("Daruma_FI_NumeroCupom", DarumaFramework.rRetornarInformacao_ECF_Daruma("26", ref strArg1)))
+                            if (res = ReturnDaruma("Daruma_FI_NumeroCupom", DarumaFramework.rRetornarInformacao_ECF_Daruma("26", ref strArg1)))
                             {
                                 Valor = Convert.ToDecimal(strArg1);
                                 Var.UltimoCupom.NrCupom = Convert.ToInt32(Valor);
@@ -1587,7 +1587,7 @@ namespace IT_DRFR
                         string strArg = new String('0', 12);
                         try
                         {
-                            if (ReturnDaruma("rCFSubtotalr_ECF_Daruma", DarumaFramework.rRetornarInformacao_ECF_Daruma("47", ref strArg)))
+                            if (res = ReturnDaruma("rCFSubtotalr_ECF_Daruma", DarumaFramework.rRetornarInformacao_ECF_Daruma("47", ref strArg)))
                                 Valor = Convert.ToDecimal(strArg) / 100;
                         }
                         catch (Exception ex) { ExibeErro("Erro ao retornar valor do SubTotal"); }
@@ -1597,7 +1597,7 @@ namespace IT_DRFR
                         string strArg = new String('0', 13);
                         try
                         {
-                            if (ReturnDaruma("rRetornarInformacao_ECF_Daruma", DarumaFramework.rRetornarInformacao_ECF_Daruma("63", ref strArg)))
+                            if (res = ReturnDaruma("rRetornarInformacao_ECF_Daruma", DarumaFramework.rRetornarInformacao_ECF_Daruma("63", ref strArg)))
                                 Valor = Convert.ToDecimal(strArg) / 100;
                         }
                         catch (Exception ex) { ExibeErro("Erro ao retornar valor do Troco"); }
@@ -2927,6 +2927,7 @@ namespace IT_DRFR
         public override List<stcTotalizador> KCMS_retornaTotalizadoresUltimaRZ()
         {
             List<string> totNaoFiscais = new List<string>();
+            Totalizadores = new List<stcTotalizador>();
 
             string RegQueryValue = new string(' ', 1164);
 
@@ -2958,8 +2959,7 @@ namespace IT_DRFR
             getTotalizadorCancelamento_ICMS(RegQueryValue);
             getTotalizadorCancelamento_ISSQN(RegQueryValue);
 
-            // Totalizadores is a field that is never cleared here. Each call appends another full
-            // set to the list returned by earlier calls.
+            // Totalizadores starts anew on each call, so the list holds only the last Z reduction.
             return Totalizadores;
         }
 
