@@ -82,13 +82,13 @@ public static class DarumaFramework
 
     static string Valor(string caminho) { return Chave(caminho, true).Value; }
 
-    public static int eDefinirModoRegistro_Daruma(string modo) { return 1; }
-    public static int eDefinirProduto_Daruma(string produto) { return 1; }
+    public static int eDefinirModoRegistro_Daruma(string modo) { return Ok(); }
+    public static int eDefinirProduto_Daruma(string produto) { return Ok(); }
 
     public static int regAlterarValor_Daruma(string caminho, string valor)
     {
         Chave(caminho, true).Value = valor;
-        return 1;
+        return Ok();
     }
 
     public static int regAlteraValorChave_DarumaFramework(string produto, string chave, string valor)
@@ -100,9 +100,9 @@ public static class DarumaFramework
     {
         XElement e = Chave(produto + "\\" + chave, false);
         if (e == null)
-            return -4;
+            return Codigo(-4);
         valor = e.Value;
-        return 1;
+        return Ok();
     }
 
     #endregion
