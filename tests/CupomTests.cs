@@ -1,3 +1,4 @@
+using System.Linq;
 using IT_ABS;
 using Xunit;
 using static IT_ABS.DLL_IMP;
@@ -56,6 +57,7 @@ namespace IT_DRFR.Tests
         public void Venda_completa_de_cupom_fiscal()
         {
             int nrCupom = 0;
+            ecf.Cfg.InfoSup = "Tributos aprox. R$ 1,20";
             Assert.True(ecf.KCMS_AbrirCupom(ref nrCupom));
             Assert.True(ecf.KCMS_IdentificaConsumidor("123.456.789-09", "Fulano"));
             Assert.True(ecf.KCMS_VenderItem("001", "Arroz", "ta", 2, "UN", 3.5m, 0));
@@ -73,7 +75,7 @@ namespace IT_DRFR.Tests
             Assert.Contains("I1800", bobina);
             Assert.Contains("CANCELADO ITEM 003", bobina);
             Assert.Contains("CONSUMIDOR: 123.456.789-09", bobina);
-            Assert.Contains("Volte sempre" + System.Environment.NewLine + "Promoção", bobina);
+            Assert.Contains("Tributos aprox. R$ 1,20" + System.Environment.NewLine + "Volte sempre" + System.Environment.NewLine + "Promoção", bobina);
             Assert.Equal(10m, ecf.KCMS_retornaValorTotalCupom());
             decimal troco = 0;
             ecf.KCMS_LerValor(_TipoValor.Troco, ref troco);
@@ -124,12 +126,12 @@ namespace IT_DRFR.Tests
             int nrCupom = CupomPago(35.9m, 4);
             string cdc = ecf.KCMS_retornaContadorAtual(enmContador.NCredNVinc);
 
-            Assert.True(ecf.KCMS_EmitirDocVinculado(Linhas("Cartao VISA", "Parcela unica"), nrCupom));
+            Assert.True(ecf.KCMS_EmitirDocVinculado(Linhas(Enumerable.Range(1, 13).Select(i => "Linha " + i).ToArray()), nrCupom));
 
             Assert.Equal(int.Parse(cdc) + 1, int.Parse(ecf.KCMS_retornaContadorAtual(enmContador.NCredNVinc)));
             Assert.Contains("COMPROVANTE CREDITO OU DEBITO", Bobina());
             Assert.Contains("Cartao 35,90", Bobina());
-            Assert.Contains("Parcela unica", Bobina());
+            Assert.Contains("Linha 12" + System.Environment.NewLine + "Linha 13", Bobina());
         }
 
         [Fact]
