@@ -117,7 +117,7 @@ public static class DarumaFramework
     static int Codigo(int codigo) { UltimoErro = 0; return codigo; }
     /// <summary>78..81: a document of that kind is open; 82..85: none of that kind is open.</summary>
     static int ErroAberto() { return Erro(77 + Aberto.Tipo); }
-    static bool Aberto_(int tipo) { return Aberto != null && Aberto.Tipo == tipo; }
+    static bool DocumentoAberto(int tipo) { return Aberto != null && Aberto.Tipo == tipo; }
 
     static decimal Num(string valor)
     {
@@ -328,10 +328,10 @@ public static class DarumaFramework
         if (!Responde())
             return Codigo(-6);
         int[] d = new int[15];
-        d[1] = (Aberto_(1) ? 2 : 0) | (Aberto_(2) ? 4 : 0) | (Aberto_(4) ? 8 : 0);
+        d[1] = (DocumentoAberto(1) ? 2 : 0) | (DocumentoAberto(2) ? 4 : 0) | (DocumentoAberto(4) ? 8 : 0);
         d[2] = 1 | 8;
         d[4] = (Aberto != null ? 1 : 0) | 2 | 4;
-        d[5] = (Aberto_(3) ? 1 : 0) | (Gaveta ? 8 : 0);
+        d[5] = (DocumentoAberto(3) ? 1 : 0) | (Gaveta ? 8 : 0);
         status.Length = 0;
         for (int i = 1; i <= 14; i++)
             status.Append(d[i].ToString("X"));
@@ -343,7 +343,7 @@ public static class DarumaFramework
     {
         if (!Responde())
             return Codigo(-6);
-        Documento cupom = Aberto_(1) ? Aberto : UltimoCupom;
+        Documento cupom = DocumentoAberto(1) ? Aberto : UltimoCupom;
         switch (indice)
         {
             case "1": valor = Z(GT, 18); break;
@@ -447,7 +447,7 @@ public static class DarumaFramework
     {
         if (!Responde())
             return Codigo(-6);
-        if (!Aberto_(1))
+        if (!DocumentoAberto(1))
             return Erro(82);
         Aberto.Consumidor = documento;
         return Ok();
@@ -457,7 +457,7 @@ public static class DarumaFramework
     {
         if (!Responde())
             return Codigo(-6);
-        if (!Aberto_(1))
+        if (!DocumentoAberto(1))
             return Erro(82);
         if (Aberto.Fase != 0)
             return Erro(87);
@@ -491,7 +491,7 @@ public static class DarumaFramework
 
     static int CancelarItem(int numero)
     {
-        if (!Aberto_(1))
+        if (!DocumentoAberto(1))
             return Erro(82);
         if (Aberto.Fase != 0)
             return Erro(87);
@@ -515,28 +515,28 @@ public static class DarumaFramework
     {
         if (!Responde())
             return Codigo(-6);
-        return CancelarItem(Aberto_(1) ? Aberto.Itens.Count : 0);
+        return CancelarItem(DocumentoAberto(1) ? Aberto.Itens.Count : 0);
     }
 
     public static int iCFTotalizarCupom_ECF_Daruma(string tipo, string valor)
     {
         if (!Responde())
             return Codigo(-6);
-        return Aberto_(1) ? Totalizar(tipo, valor) : Erro(82);
+        return DocumentoAberto(1) ? Totalizar(tipo, valor) : Erro(82);
     }
 
     public static int iCFEfetuarPagamento_ECF_Daruma(string forma, string valor, string mensagem)
     {
         if (!Responde())
             return Codigo(-6);
-        return Aberto_(1) ? Pagar(forma, valor, Indice(Meios, forma)) : Erro(82);
+        return DocumentoAberto(1) ? Pagar(forma, valor, Indice(Meios, forma)) : Erro(82);
     }
 
     public static int iCFEncerrar_ECF_Daruma(string cupomAdicional, string mensagem)
     {
         if (!Responde())
             return Codigo(-6);
-        if (!Aberto_(1))
+        if (!DocumentoAberto(1))
             return Erro(82);
         if (Aberto.Fase != 2)
             return Erro(120);
@@ -553,7 +553,7 @@ public static class DarumaFramework
     {
         if (!Responde())
             return Codigo(-6);
-        if (Aberto_(1))
+        if (DocumentoAberto(1))
         {
             Lancar(Aberto);
             Estornar(Aberto);
@@ -600,7 +600,7 @@ public static class DarumaFramework
     {
         if (!Responde())
             return Codigo(-6);
-        if (!Aberto_(2))
+        if (!DocumentoAberto(2))
             return Erro(83);
         int i = (int)Num(indice) - 1;
         decimal v = Num(valor), desconto, acrescimo;
@@ -626,7 +626,7 @@ public static class DarumaFramework
     {
         if (!Responde())
             return Codigo(-6);
-        return Aberto_(2) ? Totalizar(tipo, valor) : Erro(83);
+        return DocumentoAberto(2) ? Totalizar(tipo, valor) : Erro(83);
     }
 
     /// <summary>The payment form by name or by its 1-based index.</summary>
@@ -634,7 +634,7 @@ public static class DarumaFramework
     {
         if (!Responde())
             return Codigo(-6);
-        if (!Aberto_(2))
+        if (!DocumentoAberto(2))
             return Erro(83);
         int indice;
         return Pagar(forma, valor, int.TryParse(forma, out indice) ? (indice >= 1 && indice <= Meios.Count ? indice - 1 : -1) : Indice(Meios, forma));
@@ -644,7 +644,7 @@ public static class DarumaFramework
     {
         if (!Responde())
             return Codigo(-6);
-        if (!Aberto_(2))
+        if (!DocumentoAberto(2))
             return Erro(83);
         if (Aberto.Fase != 2)
             return Erro(120);
@@ -659,7 +659,7 @@ public static class DarumaFramework
     {
         if (!Responde())
             return Codigo(-6);
-        if (Aberto_(2))
+        if (DocumentoAberto(2))
         {
             UltimoCNF = Aberto;
             Aberto = null;
@@ -723,7 +723,7 @@ public static class DarumaFramework
     {
         if (!Responde())
             return Codigo(-6);
-        if (!Aberto_(3))
+        if (!DocumentoAberto(3))
             return Erro(84);
         for (int i = 0; i < texto.Length; i += 48)
             Imprime(texto.Substring(i, Math.Min(48, texto.Length - i)).TrimEnd());
@@ -734,7 +734,7 @@ public static class DarumaFramework
     {
         if (!Responde())
             return Codigo(-6);
-        if (!Aberto_(3))
+        if (!DocumentoAberto(3))
             return Erro(84);
         Cdc++;
         Aberto = null;
@@ -763,7 +763,7 @@ public static class DarumaFramework
     {
         if (!Responde())
             return Codigo(-6);
-        if (!Aberto_(4))
+        if (!DocumentoAberto(4))
             return Erro(85);
         Imprime(texto);
         return Ok();
@@ -773,7 +773,7 @@ public static class DarumaFramework
     {
         if (!Responde())
             return Codigo(-6);
-        if (!Aberto_(4))
+        if (!DocumentoAberto(4))
             return Erro(85);
         Grg++;
         Aberto = null;
