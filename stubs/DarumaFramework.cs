@@ -130,6 +130,8 @@ public static class DarumaFramework
     static string Z(decimal valor, int largura) { return ((long)Math.Round(valor * 100)).ToString().PadLeft(largura, '0'); }
     static string N(long valor, int largura) { return valor.ToString().PadLeft(largura, '0'); }
     static string Moeda(decimal valor) { return valor.ToString("0.00", new CultureInfo("pt-BR")); }
+    /// <summary>A printed line: the label, then the value right-aligned in 40 columns.</summary>
+    static string Linha(string rotulo, decimal valor) { return rotulo.PadRight(28) + Moeda(valor).PadLeft(12); }
     static bool Igual(string a, string b) { return string.Equals(a.Trim(), (b ?? "").Trim(), StringComparison.OrdinalIgnoreCase); }
     static int Indice(List<string> nomes, string nome) { return nomes.FindIndex(n => Igual(n, nome)); }
 
@@ -177,7 +179,7 @@ public static class DarumaFramework
         Aberto.Pago += v;
         if (Aberto.Pago >= Aberto.Total)
             Aberto.Fase = 2;
-        Imprime(Meios[indice].PadRight(28) + Moeda(v).PadLeft(12));
+        Imprime(Linha(Meios[indice], v));
         return Ok();
     }
 
@@ -195,16 +197,16 @@ public static class DarumaFramework
         if (desconto > 0)
             Descontos++;
         Aberto.Fase = 1;
-        Imprime("SUBTOTAL".PadRight(28) + Moeda(Aberto.Subtotal).PadLeft(12));
+        Imprime(Linha("SUBTOTAL", Aberto.Subtotal));
         if (desconto + acrescimo > 0)
-            Imprime((desconto > 0 ? "DESCONTO" : "ACRESCIMO").PadRight(28) + Moeda(desconto + acrescimo).PadLeft(12));
-        Imprime("TOTAL R$".PadRight(28) + Moeda(Aberto.Total).PadLeft(12));
+            Imprime(Linha(desconto > 0 ? "DESCONTO" : "ACRESCIMO", desconto + acrescimo));
+        Imprime(Linha("TOTAL R$", Aberto.Total));
         return Ok();
     }
 
     static void Encerrar(string mensagem)
     {
-        Imprime("TROCO".PadRight(28) + Moeda(Aberto.Troco).PadLeft(12));
+        Imprime(Linha("TROCO", Aberto.Troco));
         if (!string.IsNullOrEmpty(mensagem))
             Imprime(mensagem.TrimEnd('\n').Split('\n'));
         Aberto = null;
@@ -271,20 +273,20 @@ public static class DarumaFramework
         Func<int, int, decimal> valor = (pos, tam) => decimal.Parse(registro.Substring(pos, tam)) / 100;
         l.Add("DATA DO MOVIMENTO".PadRight(28) + registro.Substring(0, 2) + "/" + registro.Substring(2, 2) + "/" + registro.Substring(4, 4));
         l.Add("CRZ " + registro.Substring(922, 4) + "  CRO " + registro.Substring(926, 4) + "  COO " + registro.Substring(934, 6));
-        l.Add("GT FINAL".PadRight(28) + Moeda(valor(8, 18)).PadLeft(12));
-        l.Add("VENDA BRUTA".PadRight(28) + Moeda(valor(8, 18) - valor(26, 18)).PadLeft(12));
+        l.Add(Linha("GT FINAL", valor(8, 18)));
+        l.Add(Linha("VENDA BRUTA", valor(8, 18) - valor(26, 18)));
         string[] nomes = { "DESCONTO ICMS", "DESCONTO ISSQN", "CANCELAMENTO ICMS", "CANCELAMENTO ISSQN", "ACRESCIMO ICMS", "ACRESCIMO ISSQN" };
         for (int i = 0; i < 6; i++)
-            l.Add(nomes[i].PadRight(28) + Moeda(valor(44 + 14 * i, 14)).PadLeft(12));
+            l.Add(Linha(nomes[i], valor(44 + 14 * i, 14)));
         if (porAliquota)
         {
             for (int i = 0; i < Aliquotas.Count; i++)
-                l.Add(Aliquotas[i].PadRight(28) + Moeda(valor(128 + 14 * i, 14)).PadLeft(12));
+                l.Add(Linha(Aliquotas[i], valor(128 + 14 * i, 14)));
             string[] nt = { "F1", "F2", "I1", "I2", "N1", "N2", "FS1", "FS2", "IS1", "IS2", "NS1", "NS2" };
             for (int i = 0; i < 12; i++)
-                l.Add(nt[i].PadRight(28) + Moeda(valor(352 + 14 * i, 14)).PadLeft(12));
+                l.Add(Linha(nt[i], valor(352 + 14 * i, 14)));
             for (int i = 0; i < TotalizadoresNF.Count; i++)
-                l.Add(TotalizadoresNF[i].ToUpper().PadRight(28) + Moeda(valor(520 + 14 * i, 14)).PadLeft(12));
+                l.Add(Linha(TotalizadoresNF[i].ToUpper(), valor(520 + 14 * i, 14)));
         }
         return l.ToArray();
     }
@@ -297,11 +299,9 @@ public static class DarumaFramework
         List<string> l = new List<string> { "LEITURA DA MEMORIA FISCAL " + (completa ? "COMPLETA" : "SIMPLIFICADA"), "DE " + de + " ATE " + ate };
         foreach (string r in MemoriaFiscal)
         {
-            bool dentro = porData
-                ? DateTime.ParseExact(r.Substring(0, 8), "ddMMyyyy", null) >= DateTime.ParseExact(de.Trim(), "ddMMyy", null)
-                  && DateTime.ParseExact(r.Substring(0, 8), "ddMMyyyy", null) <= DateTime.ParseExact(ate.Trim(), "ddMMyy", null)
-                : int.Parse(r.Substring(922, 4)) >= Num(de) && int.Parse(r.Substring(922, 4)) <= Num(ate);
-            if (dentro)
+            decimal posicao = porData ? DateTime.ParseExact(r.Substring(0, 8), "ddMMyyyy", null).Ticks : int.Parse(r.Substring(922, 4));
+            Func<string, decimal> limite = v => porData ? DateTime.ParseExact(v.Trim(), "ddMMyy", null).Ticks : Num(v);
+            if (posicao >= limite(de) && posicao <= limite(ate))
                 l.AddRange(Resumo(r, completa));
         }
         return l.ToArray();
@@ -570,7 +570,7 @@ public static class DarumaFramework
         else
             return Erro(122);
         UltimoCupom.Cancelado = true;
-        Imprime("CUPOM FISCAL CANCELADO", "TOTAL R$".PadRight(28) + Moeda(UltimoCupom.Total).PadLeft(12));
+        Imprime("CUPOM FISCAL CANCELADO", Linha("TOTAL R$", UltimoCupom.Total));
         return Ok();
     }
 
@@ -613,7 +613,7 @@ public static class DarumaFramework
         if (!Ajuste(tipo, valorAjuste, v, out desconto, out acrescimo))
             return Erro(117);
         Aberto.Itens.Add(new Item { Tot = CNF + i, Total = v - desconto + acrescimo });
-        Imprime(TotalizadoresNF[i].ToUpper().PadRight(28) + Moeda(v - desconto + acrescimo).PadLeft(12));
+        Imprime(Linha(TotalizadoresNF[i].ToUpper(), v - desconto + acrescimo));
         return Ok();
     }
 
@@ -675,7 +675,7 @@ public static class DarumaFramework
             return Erro(122);
         UltimoCNF.Cancelado = true;
         Dia[CancCNF] += UltimoCNF.Total;
-        Imprime("COMPROVANTE NAO-FISCAL CANCELADO", "TOTAL R$".PadRight(28) + Moeda(UltimoCNF.Total).PadLeft(12));
+        Imprime("COMPROVANTE NAO-FISCAL CANCELADO", Linha("TOTAL R$", UltimoCNF.Total));
         return Ok();
     }
 
