@@ -27,7 +27,8 @@ public static class DarumaFramework
         public int Coo;
         public int Fase;         // 0 registering, 1 totalized, 2 paid
         public string Data;      // movement day ddMMyyyy
-        public string Consumidor = "";
+        public string Consumidor = "";   // the consumer's document, as the NFP file keeps it
+        public string Identificacao = "";  // the consumer as printed: document, name and address
         public List<Item> Itens = new List<Item>();
         public List<KeyValuePair<string, decimal>> Pagamentos = new List<KeyValuePair<string, decimal>>();
         public decimal Desconto, Acrescimo, Pago;
@@ -449,7 +450,7 @@ public static class DarumaFramework
             return Codigo(-6);
         if (!DocumentoAberto(1))
             return Erro(82);
-        Aberto.Consumidor = documento;
+        Identificar(documento, nome, endereco);
         return Ok();
     }
 
@@ -541,7 +542,7 @@ public static class DarumaFramework
         if (Aberto.Fase != 2)
             return Erro(120);
         if (!string.IsNullOrEmpty(Aberto.Consumidor))
-            Imprime("CONSUMIDOR: " + Aberto.Consumidor);
+            Imprime(Aberto.Identificacao);
         Lancar(Aberto);
         Cupons.Add(Aberto);
         UltimoCupom = Aberto;
@@ -585,10 +586,16 @@ public static class DarumaFramework
         if (Aberto != null)
             return ErroAberto();
         Aberto = Novo(2, "COMPROVANTE NAO-FISCAL");
-        Aberto.Consumidor = documento;
+        Identificar(documento, nome, endereco);
         if (!string.IsNullOrEmpty(documento))
-            Imprime("CONSUMIDOR: " + documento + " " + nome + " " + endereco);
+            Imprime(Aberto.Identificacao);
         return Ok();
+    }
+
+    static void Identificar(string documento, string nome, string endereco)
+    {
+        Aberto.Consumidor = documento;
+        Aberto.Identificacao = "CONSUMIDOR: " + documento + " " + nome + " " + endereco;
     }
 
     public static int iCNFAbrirPadrao_ECF_Daruma()

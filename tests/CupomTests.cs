@@ -74,7 +74,7 @@ namespace IT_DRFR.Tests
             Assert.Contains("Arroz", bobina);
             Assert.Contains("I1800", bobina);
             Assert.Contains("CANCELADO ITEM 003", bobina);
-            Assert.Contains("CONSUMIDOR: 123.456.789-09", bobina);
+            Assert.Contains("CONSUMIDOR: 123.456.789-09 Fulano", bobina);
             Assert.Contains("Tributos aprox. R$ 1,20" + System.Environment.NewLine + "Volte sempre" + System.Environment.NewLine + "Promoção", bobina);
             Assert.Equal(10m, ecf.KCMS_retornaValorTotalCupom());
             decimal troco = 0;
