@@ -1,8 +1,9 @@
 // Example host: it does the part of the point-of-sale program that loads the driver and drives it, no
 // more. Each line of standard input is a public method of the driver and its arguments, separated by
-// ';' (e.g. KCMS_VenderItem;001;Arroz 5kg;TA;2;3,50;UN;0), or a public field of the driver (Bits, Cfg,
-// Nfp, Consumidor). Numbers are pt-BR, dates dd/MM/yyyy, enums by member name, a List<string> is items
-// separated by '|', and a ref or out argument takes any placeholder. A line starting with '#' is a comment.
+// ';' (e.g. KCMS_VenderItem;001;Arroz 5kg;TA;2;UN;3,50;0), or a public field of the driver (Bits, Cfg,
+// Nfp, Consumidor), or field.member;value to set one of its values (Cfg.InfoSup;texto). Numbers are pt-BR,
+// dates dd/MM/yyyy, enums by member name, a List<string> is items separated by '|'; a ref argument starts
+// from its value when it converts, an out argument takes any placeholder. A line starting with '#' is a comment.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -57,13 +58,24 @@ class Program
             Console.WriteLine("  " + Texto(campo.GetValue(ecf)));
             return;
         }
+        string[] membro = nome.Split('.');
+        campo = ecf.GetType().GetField(membro[0]);
+        if (campo != null && membro.Length == 2 && argumentos.Length == 1)
+        {
+            object valor = campo.GetValue(ecf);
+            FieldInfo item = valor.GetType().GetField(membro[1]);
+            item.SetValue(valor, Converte(argumentos[0].Trim(), item.FieldType));
+            return;
+        }
 
-        // The overload is the one with that many parameters whose arguments all convert.
+        // The overload is the one with that many parameters whose arguments all convert, those with fewer
+        // string parameters tried first.
         MethodInfo metodo = null;
         ParameterInfo[] parametros = null;
         object[] valores = null;
         string erro = "nenhum método ou campo público '" + nome + "' com " + argumentos.Length + " argumento(s)";
-        foreach (MethodInfo candidato in ecf.GetType().GetMethods().Where(m => m.Name == nome && m.GetParameters().Length == argumentos.Length))
+        foreach (MethodInfo candidato in ecf.GetType().GetMethods().Where(m => m.Name == nome && m.GetParameters().Length == argumentos.Length)
+                                                     .OrderBy(m => m.GetParameters().Count(p => p.ParameterType == typeof(string))))
         {
             parametros = candidato.GetParameters();
             valores = new object[parametros.Length];
@@ -74,7 +86,7 @@ class Program
                     Type tipo = parametros[i].ParameterType;
                     erro = "o argumento " + parametros[i].Name + " não aceita '" + argumentos[i].Trim() + "' (" + tipo.Name.TrimEnd('&') + ")";
                     if (tipo.IsByRef)
-                        valores[i] = tipo.GetElementType() == typeof(string) ? "" : Activator.CreateInstance(tipo.GetElementType());
+                        valores[i] = Inicial(argumentos[i].Trim(), tipo.GetElementType(), parametros[i].IsOut);
                     else
                         valores[i] = Converte(argumentos[i].Trim(), tipo);
                 }
@@ -96,6 +108,17 @@ class Program
         string mensagens = DLL_Logs.ITReturn();
         if (mensagens != "")
             Console.WriteLine("  mensagens: " + mensagens.TrimEnd('\n').Replace("\n", "\n             "));
+    }
+
+    static object Inicial(string texto, Type tipo, bool saida)
+    {
+        try
+        {
+            if (!saida)
+                return Converte(texto, tipo);
+        }
+        catch (Exception) { }
+        return tipo == typeof(string) ? "" : Activator.CreateInstance(tipo);
     }
 
     static object Converte(string texto, Type tipo)
