@@ -272,8 +272,8 @@ namespace IT_DRFR
         }
 
         /// <summary>
-        /// With startsAtZero false, start is 1-based. The part cut from doador is always the first
-        /// `length` characters, whatever start is, so callers pass start 1.
+        /// With startsAtZero false, start is 1-based. With sliceDoador, doador keeps what follows
+        /// the part handed to receptor.
         /// </summary>
         public void slice(ref string doador, ref string receptor, int start, int length, bool startsAtZero, bool sliceDoador)
         {
@@ -281,7 +281,7 @@ namespace IT_DRFR
                 start--;
             receptor = doador.Substring(start, length);
             if (sliceDoador)
-                doador = doador.Substring(length, doador.Length - length);
+                doador = doador.Substring(start + length, doador.Length - start - length);
         }
 
         private string RetornaLocalArquivos()

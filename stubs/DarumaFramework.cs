@@ -842,13 +842,15 @@ public static class DarumaFramework
         return Ok();
     }
 
-    /// <summary>The NFP file: one line per fiscal coupon of the movement days de..ate (ddMMyyyy).</summary>
+    /// <summary>The NFP file: one line per fiscal coupon of the movement days de..ate (ddMMyyyy); the only DR file left in DARUMA.</summary>
     public static int rGerarRelatorio_ECF_Daruma(string relatorio, string tipo, string de, string ate)
     {
         if (!Responde())
             return Codigo(-6);
         DateTime inicio = DateTime.ParseExact(de, "ddMMyyyy", null), fim = DateTime.ParseExact(ate, "ddMMyyyy", null);
         Directory.CreateDirectory("DARUMA");
+        foreach (string anterior in Directory.GetFiles("DARUMA", "DR*"))
+            File.Delete(anterior);
         File.WriteAllLines(Path.Combine("DARUMA", "DR" + relatorio + "_" + de + "_" + ate + ".txt"),
             Cupons.Where(c => DateTime.ParseExact(c.Data, "ddMMyyyy", null) >= inicio && DateTime.ParseExact(c.Data, "ddMMyyyy", null) <= fim)
                   .Select(c => N(c.Coo, 6) + ";" + c.Data + ";" + Moeda(c.Total) + ";" + c.Consumidor));

@@ -75,11 +75,11 @@ namespace IT_DRFR.Tests
             File.WriteAllText("apagar/b.txt", "");
 
             drfr.deletaArquivosPorExtensao("apagar", new List<string> { "*.tmp" });
-            drfr.slice(ref doador, ref receptor, 1, 4, false, true);
+            drfr.slice(ref doador, ref receptor, 3, 4, false, true);
 
             Assert.Equal(new[] { "b.txt" }, Array.ConvertAll(Directory.GetFiles("apagar"), Path.GetFileName));
-            Assert.Equal("0123", receptor);
-            Assert.Equal("456789", doador);
+            Assert.Equal("2345", receptor);
+            Assert.Equal("6789", doador);
             Assert.Equal("Relatorios/", drfr.getPathRegistro());
             Assert.Equal(123.45m, drfr.calculaAliquota(1, "0180001200", "0000000000010000000000012345"));
             Assert.Equal("12,00", drfr.preConverte("12"));

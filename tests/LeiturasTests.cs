@@ -123,6 +123,7 @@ namespace IT_DRFR.Tests
             ecf.KCMS_PagandoCupom(8, 1);
             ecf.KCMS_FecharCupom(Linhas());
 
+            ecf.KCMS_Nfp(DateTime.Today.AddDays(1));
             Assert.True(ecf.KCMS_Nfp(DateTime.Today));
 
             Assert.StartsWith("DR", Path.GetFileName(ecf.Cfg.ArqNfpLocal));
