@@ -92,7 +92,7 @@ namespace IT_DRFR.Tests
             Assert.Contains("LEITURA DA MEMORIA FISCAL COMPLETA", texto);
             Assert.Contains("T1800", texto);
             string ead = linhas.Last().Trim();
-            byte[] conteudo = Encoding.UTF8.GetBytes(texto.Substring(0, texto.LastIndexOf("EAD")));
+            byte[] conteudo = Encoding.UTF8.GetBytes(texto.Substring(0, texto.LastIndexOf("\nEAD") + 1));
             byte[] assinatura = Enumerable.Range(0, (ead.Length - 3) / 2).Select(i => Convert.ToByte(ead.Substring(3 + 2 * i, 2), 16)).ToArray();
             Assert.True(rsa.VerifyData(conteudo, "MD5", assinatura));
         }
