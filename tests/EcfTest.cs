@@ -27,7 +27,7 @@ namespace IT_DRFR.Tests
             ecf = new IT_DRFR();
             Assert.True(ecf.KCMS_AbrirPorta("COM1"));
             DLL_Logs.ITReturn();
-            inicioBobina = File.Exists("Bobina.txt") ? new FileInfo("Bobina.txt").Length : 0;
+            inicioBobina = File.Exists("Bobina.txt") ? File.ReadAllText("Bobina.txt").Length : 0;
         }
 
         /// <summary>A test that failed halfway leaves no document open for the next.</summary>
