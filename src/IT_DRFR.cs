@@ -2249,9 +2249,11 @@ namespace IT_DRFR
             try
             {
 
-                // The payment index is found by matching the form's name against the printer's
-                // list, not by using indiceFormaPagto directly.
-                string formaPagto = this.ConvertFormaPGTO(Kcms.Class.ConvertValue.ToInt(indiceFormaPagto));
+                // indiceFormaPagto is the program's code of the payment form, or the form's name.
+                // The payment index is found by matching the name against the printer's list, not
+                // by using indiceFormaPagto directly.
+                int codFormaPagto;
+                string formaPagto = int.TryParse(indiceFormaPagto, out codFormaPagto) ? this.ConvertFormaPGTO(codFormaPagto) : indiceFormaPagto;
                 string id = this.ConvertFormaPGTOToID(formaPagto).ToString();
                 bool resultado = false;
 
@@ -2289,11 +2291,11 @@ namespace IT_DRFR
                 else
                 {
                     // When opening fails, these calls try to bring a receipt already in progress
-                    // to its end. All their results are overwritten and the method still returns
-                    // false.
+                    // to its end: totalize, pay, close. All their results are overwritten and the
+                    // method still returns false.
                     resultado = ReturnDaruma("iCNFTotalizarComprovante_ECF_Daruma", DarumaFramework.iCNFTotalizarComprovante_ECF_Daruma("D$", "0"));
-                    resultado = ReturnDaruma("iCNFEncerrar_ECF_Daruma", DarumaFramework.iCNFEncerrar_ECF_Daruma());
                     resultado = ReturnDaruma("iCNFReceberSemDesc_ECF_Daruma", DarumaFramework.iCNFEfetuarPagamento_ECF_Daruma("1", Valor.ToString("0.00"), "CONTRA VALE+"));
+                    resultado = ReturnDaruma("iCNFEncerrar_ECF_Daruma", DarumaFramework.iCNFEncerrar_ECF_Daruma());
                 }
             }
             catch (Exception ex) { ExibeErro("Erro ao emitir o contra vale"); }
@@ -2530,7 +2532,7 @@ namespace IT_DRFR
                                 if (DocVinculado.Length >= 48 * 12)
                                 {
                                     DocVinculado = SetTamanho(DocVinculado, 619);
-                                    Files.Write(@"C:\TesteDaruma.TXT", "KCMS---------KCMS\r\n" + DocVinculado);
+                                    Files.Write("TesteDaruma.TXT", "KCMS---------KCMS\r\n" + DocVinculado);
                                     if (!(res = ReturnDaruma("iCCDImprimirTexto_ECF_Daruma", DarumaFramework.iCCDImprimirTexto_ECF_Daruma(DocVinculado))))
                                     {
                                         ExibeErro("Erro ao imprimir a linha : " + Texto);
@@ -2616,8 +2618,7 @@ namespace IT_DRFR
 
         public override bool KCMS_EmitirRecebimentoNaoFiscal(string indiceTotalizador, decimal valorRecebimento, string formaPagto)
         {
-            int id = this.ConvertFormaPGTOToID(formaPagto);
-            return this.KCMS_ContraVale(valorRecebimento, indiceTotalizador.ToString(), id.ToString(), "");
+            return this.KCMS_ContraVale(valorRecebimento, indiceTotalizador.ToString(), formaPagto, "");
         }
         public override bool KCMS_EmitirRecebimentoNaoFiscal(string indiceTotalizador, decimal valorRecebimento, int idFormaPagamento)
         {
