@@ -1895,10 +1895,10 @@ namespace IT_DRFR
 
                 if (resultado == true)
                 {
-                    string serie = new string('0', 3);
+                    string nrECF = new string('0', 3);
                     string moeda = new string('0', 20);
                     string nroCupom = new string('0', 6);
-                    try { DarumaFramework.rRetornarInformacao_ECF_Daruma("107", ref serie); }
+                    try { DarumaFramework.rRetornarInformacao_ECF_Daruma("107", ref nrECF); }
                     catch (Exception ex) { ExibeErro("Erro ao obter o Numero do ECF em KCMS_MapaResumo"); }
 
                     try { DarumaFramework.rRetornarInformacao_ECF_Daruma("77", ref moeda); }
@@ -1908,37 +1908,37 @@ namespace IT_DRFR
                     catch (Exception) { }
 
                     string strA = RegQueryValue;
-                    string RegQueryValueA = new string(' ', 8);
-                    string strI1 = new string(' ', 18);
-                    string strB = new string(' ', 18);
-                    string strC = new string(' ', 14);
-                    string strD = new string(' ', 14);
-                    string strE = new string(' ', 14);
-                    string strF = new string(' ', 14);
-                    string strG = new string(' ', 14);
-                    string strH = new string(' ', 14);
+                    string strDataMovimento = new string(' ', 8);
+                    string strGTFinal = new string(' ', 18);
+                    string strGTInicial = new string(' ', 18);
+                    string strDescontoICMS = new string(' ', 14);
+                    string strDescontoISSQN = new string(' ', 14);
+                    string strCancelamentoICMS = new string(' ', 14);
+                    string strCancelamentoISSQN = new string(' ', 14);
+                    string strAcrescimoICMS = new string(' ', 14);
+                    string strAcrescimoISSQN = new string(' ', 14);
                     string strT = new string(' ', 224);
-                    string strJ = new string(' ', 14);
-                    string strK = new string(' ', 14);
-                    string strAq1 = new string(' ', 14);
-                    string strAq2 = new string(' ', 14);
-                    string strAq3 = new string(' ', 14);
-                    string strAq4 = new string(' ', 14);
-                    string strAq5 = new string(' ', 14);
-                    string strAq6 = new string(' ', 14);
-                    string strAq7 = new string(' ', 14);
-                    string strAq8 = new string(' ', 14);
-                    string strAq9 = new string(' ', 14);
-                    string strAq10 = new string(' ', 14);
+                    string strF1 = new string(' ', 14);
+                    string strF2 = new string(' ', 14);
+                    string strI1 = new string(' ', 14);
+                    string strI2 = new string(' ', 14);
+                    string strN1 = new string(' ', 14);
+                    string strN2 = new string(' ', 14);
+                    string strFS1 = new string(' ', 14);
+                    string strFS2 = new string(' ', 14);
+                    string strIS1 = new string(' ', 14);
+                    string strIS2 = new string(' ', 14);
+                    string strNS1 = new string(' ', 14);
+                    string strNS2 = new string(' ', 14);
                     string strNaoFis = new string(' ', 280);
-                    string strAq11 = new string(' ', 14);
-                    string strCanx = new string(' ', 14);
-                    string strAq12 = new string(' ', 14);
+                    string strDescontoNaoFiscal = new string(' ', 14);
+                    string strCancelamentoNaoFiscal = new string(' ', 14);
+                    string strAcrescimoNaoFiscal = new string(' ', 14);
                     string strAliquotas = new string(' ', 80);
-                    string strAq13 = new string(' ', 4);
-                    string strAq14 = new string(' ', 4);
+                    string strCRZ = new string(' ', 4);
+                    string strCRO = new string(' ', 4);
                     string strAq15 = new string(' ', 4);
-                    string strAq16 = new string(' ', 6);
+                    string strCOOFinal = new string(' ', 6);
                     string strAq17 = new string(' ', 6);
                     string strAq18 = new string(' ', 6);
                     string strAq19 = new string(' ', 6);
@@ -1959,45 +1959,45 @@ namespace IT_DRFR
                     // the front of strA and cuts them off. So the order of these calls is the
                     // record layout itself, and inserting, removing or resizing one shifts every
                     // field after it. The widths add up to the 1164 characters requested.
-                    slice(ref strA, ref RegQueryValueA, 1, 8, false, true);
-                    slice(ref strA, ref strI1, 1, 18, false, true);
-                    slice(ref strA, ref strB, 1, 18, false, true);
-                    slice(ref strA, ref strC, 1, 14, false, true);
-                    slice(ref strA, ref strD, 1, 14, false, true);
-                    slice(ref strA, ref strE, 1, 14, false, true);
-                    slice(ref strA, ref strF, 1, 14, false, true);
-                    slice(ref strA, ref strG, 1, 14, false, true);
-                    slice(ref strA, ref strH, 1, 14, false, true);
+                    slice(ref strA, ref strDataMovimento, 1, 8, false, true);
+                    slice(ref strA, ref strGTFinal, 1, 18, false, true);
+                    slice(ref strA, ref strGTInicial, 1, 18, false, true);
+                    slice(ref strA, ref strDescontoICMS, 1, 14, false, true);
+                    slice(ref strA, ref strDescontoISSQN, 1, 14, false, true);
+                    slice(ref strA, ref strCancelamentoICMS, 1, 14, false, true);
+                    slice(ref strA, ref strCancelamentoISSQN, 1, 14, false, true);
+                    slice(ref strA, ref strAcrescimoICMS, 1, 14, false, true);
+                    slice(ref strA, ref strAcrescimoISSQN, 1, 14, false, true);
                     // strT is the 224-character block of the 16 taxed totalizers, 14 digits each.
                     // It lines up with offset 128 as read in KCMS_retornaTotalizadoresUltimaRZ
                     // (8+18+18+14*6 = 128).
                     slice(ref strA, ref strT, 1, 224, false, true);
-                    slice(ref strA, ref strJ, 1, 14, false, true);
-                    slice(ref strA, ref strK, 1, 14, false, true);
-                    slice(ref strA, ref strAq1, 1, 14, false, true);
-                    slice(ref strA, ref strAq2, 1, 14, false, true);
-                    slice(ref strA, ref strAq3, 1, 14, false, true);
-                    slice(ref strA, ref strAq4, 1, 14, false, true);
-                    slice(ref strA, ref strAq5, 1, 14, false, true);
-                    slice(ref strA, ref strAq6, 1, 14, false, true);
-                    slice(ref strA, ref strAq7, 1, 14, false, true);
-                    slice(ref strA, ref strAq8, 1, 14, false, true);
-                    slice(ref strA, ref strAq9, 1, 14, false, true);
-                    slice(ref strA, ref strAq10, 1, 14, false, true);
+                    slice(ref strA, ref strF1, 1, 14, false, true);
+                    slice(ref strA, ref strF2, 1, 14, false, true);
+                    slice(ref strA, ref strI1, 1, 14, false, true);
+                    slice(ref strA, ref strI2, 1, 14, false, true);
+                    slice(ref strA, ref strN1, 1, 14, false, true);
+                    slice(ref strA, ref strN2, 1, 14, false, true);
+                    slice(ref strA, ref strFS1, 1, 14, false, true);
+                    slice(ref strA, ref strFS2, 1, 14, false, true);
+                    slice(ref strA, ref strIS1, 1, 14, false, true);
+                    slice(ref strA, ref strIS2, 1, 14, false, true);
+                    slice(ref strA, ref strNS1, 1, 14, false, true);
+                    slice(ref strA, ref strNS2, 1, 14, false, true);
                     // strNaoFis holds 20 non-fiscal totalizers of 14 digits each and starts at
                     // offset 520, the same offset getTotalizadorOperacoesNaoFiscais uses.
                     slice(ref strA, ref strNaoFis, 1, 280, false, true);
-                    slice(ref strA, ref strAq11, 1, 14, false, true);
-                    slice(ref strA, ref strCanx, 1, 14, false, true);
-                    slice(ref strA, ref strAq12, 1, 14, false, true);
+                    slice(ref strA, ref strDescontoNaoFiscal, 1, 14, false, true);
+                    slice(ref strA, ref strCancelamentoNaoFiscal, 1, 14, false, true);
+                    slice(ref strA, ref strAcrescimoNaoFiscal, 1, 14, false, true);
                     // strAliquotas holds 16 entries of 5 characters each (1 type digit and 4 rate
                     // digits) and starts at offset 842. This matches regQueryValue2 in
                     // KCMS_retornaTotalizadoresUltimaRZ.
                     slice(ref strA, ref strAliquotas, 1, 80, false, true);
-                    slice(ref strA, ref strAq13, 1, 4, false, true);
-                    slice(ref strA, ref strAq14, 1, 4, false, true);
+                    slice(ref strA, ref strCRZ, 1, 4, false, true);
+                    slice(ref strA, ref strCRO, 1, 4, false, true);
                     slice(ref strA, ref strAq15, 1, 4, false, true);
-                    slice(ref strA, ref strAq16, 1, 6, false, true);
+                    slice(ref strA, ref strCOOFinal, 1, 6, false, true);
                     slice(ref strA, ref strAq17, 1, 6, false, true);
                     slice(ref strA, ref strAq18, 1, 6, false, true);
                     slice(ref strA, ref strAq19, 1, 6, false, true);
@@ -2015,53 +2015,44 @@ namespace IT_DRFR
                     slice(ref strA, ref strAq27, 1, 80, false, true);
                     
                     const int tam = 14;
-                    decimal totalcontadores = 0;
+                    decimal totalNaoFiscal = 0;
                     int x = 0;
-                    string strAq;
+                    string strTotalizador;
                     decimal valor;
                     // Sums the 20 non-fiscal totalizers in 14-character steps: 0, 14, ... 266. The
                     // loop stops at 280, the exact length of strNaoFis.
                     for (x = 0; x < 280; x += tam)
                     {
-                        strAq = strNaoFis.Substring(x, tam);
-                        valor = strAq.ToDecimalOrDefault(2);
+                        strTotalizador = strNaoFis.Substring(x, tam);
+                        valor = strTotalizador.ToDecimalOrDefault(2);
 
-                        totalcontadores += valor;
+                        totalNaoFiscal += valor;
                     }
                     
-                    decimal strI11 = strI1.ToDecimalOrDefault(2);
-                    decimal strB1 = strB.ToDecimalOrDefault(2);
-                    decimal strE2 = strE.ToDecimalOrDefault(2);
-                    decimal strF2 = strF.ToDecimalOrDefault(2);
-                    decimal strG2 = strG.ToDecimalOrDefault(2);
-                    decimal strH2 = strH.ToDecimalOrDefault(2);
-                    decimal strC2 = strC.ToDecimalOrDefault(2);
-                    decimal strD2 = strD.ToDecimalOrDefault(2);
-                    decimal strAq12B = strAq12.ToDecimalOrDefault(2);
-                    decimal strAq11B = strAq11.ToDecimalOrDefault(2);
-                    decimal strCanxB = strCanx.ToDecimalOrDefault(2);
+                    decimal gtFinal = strGTFinal.ToDecimalOrDefault(2);
+                    decimal gtInicial = strGTInicial.ToDecimalOrDefault(2);
+                    decimal cancelamentoICMS = strCancelamentoICMS.ToDecimalOrDefault(2);
+                    decimal cancelamentoISSQN = strCancelamentoISSQN.ToDecimalOrDefault(2);
+                    decimal acrescimoICMS = strAcrescimoICMS.ToDecimalOrDefault(2);
+                    decimal descontoICMS = strDescontoICMS.ToDecimalOrDefault(2);
+                    decimal descontoISSQN = strDescontoISSQN.ToDecimalOrDefault(2);
+                    decimal acrescimoNaoFiscal = strAcrescimoNaoFiscal.ToDecimalOrDefault(2);
+                    decimal descontoNaoFiscal = strDescontoNaoFiscal.ToDecimalOrDefault(2);
+                    decimal cancelamentoNaoFiscal = strCancelamentoNaoFiscal.ToDecimalOrDefault(2);
 
-                    // Ax2 is the first 18-digit field minus the second. For example, 1000.00 -
-                    // 50.00 = 950.00 becomes both totValContabil and the base for the
-                    // exempt/non-taxed figure.
-                    decimal Ax2 = strI11 - strB1;
-                    decimal totalParcialTribFed = strE2 + strF2;
-                    decimal totalParcialTribEst = strG2 + strH2;
-                    decimal totalParcialTribMun = strC2 + strD2;
+                    // vendaBruta is the final grand total minus the initial one, and the base of
+                    // vendaLiquida. For example, 1000.00 - 50.00 = 950.00.
+                    decimal vendaBruta = gtFinal - gtInicial;
+                    decimal cancelamentos = cancelamentoICMS + cancelamentoISSQN;
+                    decimal descontos = descontoICMS + descontoISSQN;
 
-                    // Subtracts strC2 and strD2 one by one, which is the same as subtracting
-                    // totalParcialTribMun. Example: 950 - (300+100) - 20 - 30 = 500.
-                    decimal isencNoTrib = Ax2 - totalParcialTribFed - strC2 - strD2;
+                    // Subtracts descontoICMS and descontoISSQN one by one, which is the same as
+                    // subtracting descontos. Example: 950 - (300+100) - 20 - 30 = 500.
+                    decimal vendaLiquida = vendaBruta - cancelamentos - descontoICMS - descontoISSQN;
 
-                    decimal totDescAcres = strB1;
-                    decimal totSubtotal = strI11;
-                    decimal totValContabil = Ax2;
-                    decimal totBaseCalculo = totalParcialTribFed;
-                    decimal isencouNaoTrib = isencNoTrib;
-
-                    decimal valorAq1 = getValor(strAq1);
-                    decimal valorAq3 = getValor(strAq3);
-                    decimal valorJ = getValor(strJ);
+                    decimal isentoI1 = getValor(strI1);
+                    decimal naoIncidenciaN1 = getValor(strN1);
+                    decimal substituicaoF1 = getValor(strF1);
                     // calculaAliquota returns the taxed total of slot Index divided by 100, not
                     // the rate. Example: "00000000012345" gives 123.45. The rate is parsed but not
                     // returned, so a non-numeric rate field still throws.
@@ -2088,16 +2079,16 @@ namespace IT_DRFR
                         // The movement date arrives as ddMMyyyy. "01022015" becomes "01/02/2015".
                         // The parse depends on the current culture, so a failure is only logged
                         // and Data stays DateTime.MinValue.
-                        Data = Convert.ToDateTime(RegQueryValueA.Insert(2, "/").Insert(5, "/"));
+                        Data = Convert.ToDateTime(strDataMovimento.Insert(2, "/").Insert(5, "/"));
                     }
-                    catch (Exception ex) { Log.Save("Erro ao converter a data de movimento da redução Z (" + RegQueryValueA + ") para datetime", ex); }
-                    // Hands the parsed reduction Z fields to the map. A non-numeric serie,
-                    // strAq14, strAq13, nroCupom, strAq16 or aq22 makes Convert.ToInt32 throw; the
+                    catch (Exception ex) { Log.Save("Erro ao converter a data de movimento da redução Z (" + strDataMovimento + ") para datetime", ex); }
+                    // Hands the parsed reduction Z fields to the map. A non-numeric nrECF,
+                    // strCRO, strCRZ, nroCupom, strCOOFinal or aq22 makes Convert.ToInt32 throw; the
                     // outer catch then logs the error and returns the false set before the parse,
                     // not the true from the read.
-                    resultado = MP.PreencheMapaResumo(Data, Convert.ToInt32(serie), Convert.ToInt32(strAq14), Convert.ToInt32(strAq13), Convert.ToInt32(nroCupom), Convert.ToInt32(strAq16), Convert.ToInt32(aq22),
-                        totDescAcres, totSubtotal, totValContabil, totBaseCalculo, totalParcialTribMun, isencouNaoTrib, valorAq1, valorAq3, valorJ, aliq01, aliq02, aliq03, aliq04, aliq05, aliq06, aliq07,
-                        aliq08, aliq09, aliq10, aliq11, aliq12, aliq13, aliq14, aliq15, aliq16, strG2, totalcontadores, strAq12B, strAq11B, strCanxB);
+                    resultado = MP.PreencheMapaResumo(Data, Convert.ToInt32(nrECF), Convert.ToInt32(strCRO), Convert.ToInt32(strCRZ), Convert.ToInt32(nroCupom), Convert.ToInt32(strCOOFinal), Convert.ToInt32(aq22),
+                        gtInicial, gtFinal, vendaBruta, cancelamentos, descontos, vendaLiquida, isentoI1, naoIncidenciaN1, substituicaoF1, aliq01, aliq02, aliq03, aliq04, aliq05, aliq06, aliq07,
+                        aliq08, aliq09, aliq10, aliq11, aliq12, aliq13, aliq14, aliq15, aliq16, acrescimoICMS, totalNaoFiscal, acrescimoNaoFiscal, descontoNaoFiscal, cancelamentoNaoFiscal);
                 }
             }
             catch (Exception ex) { ExibeErro("Erro ao emitir o Mapa Resumo"); }
