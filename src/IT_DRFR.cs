@@ -118,11 +118,11 @@ namespace IT_DRFR
                 else
                     arrayFormaPagto = listaFormaPagto.Split(';');
 
-                string indOutros = arrayFormaPagto.FirstOrDefault(tot => tot.ToLower().Contains("outros"));
+                string formaOutros = arrayFormaPagto.FirstOrDefault(tot => tot.ToLower().Contains("outros"));
                 string formaPagtoTratada = arrayFormaPagto.FirstOrDefault(tot => tot.ToLower().Contains(formaPagto));
 
                 //Caso exista a forma de Pagto "Outros".
-                if (!string.IsNullOrEmpty(indOutros))
+                if (!string.IsNullOrEmpty(formaOutros))
                 {
                     for (int i = 0; i < arrayFormaPagto.Length; i++)
                     {
@@ -956,11 +956,11 @@ namespace IT_DRFR
             {
                 string codigo = "";
 
-                string strValor = tiposAliquotasTributadas.Substring(i * 5, 5);
+                string strAliquota = tiposAliquotasTributadas.Substring(i * 5, 5);
                 string strVlrTotalizador = valoresAliquotasTributadas.Substring(i * 14, 14);
                 string tipoAliquota = "";
 
-                string descricao = getDescricaoAliquotaTributada(strValor, out codigo, i + 1, out tipoAliquota, out aliquotaProgramada);
+                string descricao = getDescricaoAliquotaTributada(strAliquota, out codigo, i + 1, out tipoAliquota, out aliquotaProgramada);
                 string numeroTotalizador = ((i + 1).ToString());
 
                 // The first slot whose type digit is neither 1 nor 2 ends the scan; setting i to
@@ -1567,15 +1567,15 @@ namespace IT_DRFR
                     Valor = 0;
                     if (TipoValor == _TipoValor.Numero_do_Cupom)
                     {
-                        string strArg1 = new String('0', 6);
+                        string strArg = new String('0', 6);
 
                         Utils.Sleep(1);
 
                         try
                         {
-                            if (res = ReturnDaruma("Daruma_FI_NumeroCupom", DarumaFramework.rRetornarInformacao_ECF_Daruma("26", ref strArg1)))
+                            if (res = ReturnDaruma("Daruma_FI_NumeroCupom", DarumaFramework.rRetornarInformacao_ECF_Daruma("26", ref strArg)))
                             {
-                                Valor = Convert.ToDecimal(strArg1);
+                                Valor = Convert.ToDecimal(strArg);
                                 Var.UltimoCupom.NrCupom = Convert.ToInt32(Valor);
                             }
                         }
@@ -1764,10 +1764,10 @@ namespace IT_DRFR
                 if (VlrAdicional < 0) Sinal = "D"; else Sinal = "A";
                 Sinal = Sinal + FormaAcrescimo;
 
-                string VErro = SetTamanho(Math.Abs(VlrAdicional).ToString("0.00"), 11);
-                VErro = VErro.Replace(".", "");
+                string Vlr = SetTamanho(Math.Abs(VlrAdicional).ToString("0.00"), 11);
+                Vlr = Vlr.Replace(".", "");
                 Thread.Sleep(10);
-                resultado = ReturnDaruma("iCFTotalizarCupom_ECF_Daruma", DarumaFramework.iCFTotalizarCupom_ECF_Daruma(Sinal, VErro));
+                resultado = ReturnDaruma("iCFTotalizarCupom_ECF_Daruma", DarumaFramework.iCFTotalizarCupom_ECF_Daruma(Sinal, Vlr));
 
                 // Totalizing, payment and closing are each retried once after a short pause; the
                 // second attempt is logged. A failed first attempt may still have been applied by
@@ -1776,7 +1776,7 @@ namespace IT_DRFR
                 {
                     Log.Save("Entrou na 2ª tentativa da função iCFTotalizarCupom_ECF_Daruma");
                     Thread.Sleep(10);
-                    resultado = ReturnDaruma("iCFTotalizarCupom_ECF_Daruma", DarumaFramework.iCFTotalizarCupom_ECF_Daruma(Sinal, VErro));
+                    resultado = ReturnDaruma("iCFTotalizarCupom_ECF_Daruma", DarumaFramework.iCFTotalizarCupom_ECF_Daruma(Sinal, Vlr));
                 }
             }
             catch (Exception ex) { ExibeErro("Não foi possível totalizar o CF, CF não está aberto ou não estou em jornada fiscal."); }
@@ -1991,7 +1991,7 @@ namespace IT_DRFR
                     slice(ref strA, ref strCancelamentoNaoFiscal, 1, 14, false, true);
                     slice(ref strA, ref strAcrescimoNaoFiscal, 1, 14, false, true);
                     // strAliquotas holds 16 entries of 5 characters each (1 type digit and 4 rate
-                    // digits) and starts at offset 842. This matches regQueryValue2 in
+                    // digits) and starts at offset 842. This matches tiposAliquotas in
                     // KCMS_retornaTotalizadoresUltimaRZ.
                     slice(ref strA, ref strAliquotas, 1, 80, false, true);
                     slice(ref strA, ref strCRZ, 1, 4, false, true);
@@ -2210,9 +2210,9 @@ namespace IT_DRFR
             bool resultado = false;
             try
             {
-                string Nome = SetTamanho(Valor.ToString("0.00"), 11);
+                string Vlr = SetTamanho(Valor.ToString("0.00"), 11);
                 string Adicional = new string(' ', 0);
-                resultado = ReturnDaruma("iSangria_ECF_Daruma", DarumaFramework.iSangria_ECF_Daruma(Nome, Adicional));
+                resultado = ReturnDaruma("iSangria_ECF_Daruma", DarumaFramework.iSangria_ECF_Daruma(Vlr, Adicional));
             }
             catch (Exception ex) { ExibeErro("Erro ao imprimir a Sangria"); }
             return resultado;
@@ -2408,22 +2408,22 @@ namespace IT_DRFR
                 try
                 {
                     Aliquota = Kcms.Class.ConvertValue.ToString(Aliquota).ToUpper();
-                    string idxUnid = "0.".PadRight(2 + Cfg.NrCasasVlrUnit, '0');
-                    string idxQtde = "0.".PadRight(2 + Cfg.NrCasasQtde, '0');
+                    string formatoUnid = "0.".PadRight(2 + Cfg.NrCasasVlrUnit, '0');
+                    string formatoQtde = "0.".PadRight(2 + Cfg.NrCasasQtde, '0');
 
                     string TipoVlr = "D$";
                     // The discount is always sent as a value ("D$"), formatted with the unit-price
                     // decimals and cut to 8 characters. Truncation drops digits from the right, so
                     // a value that is too long changes its magnitude and is not rounded.
-                    string PorcVlr = SetTamanho(VlrDesconto.ToString(idxUnid), 8);
+                    string PorcVlr = SetTamanho(VlrDesconto.ToString(formatoUnid), 8);
                     string UND = SetTamanho(Unidade, 2);
                     string CODIGO = SetTamanho(Codigo, 14);
                     string DESCRICAO = SetTamanho(Descricao, 233);
-                    string QTDE = SetTamanho(Qtde.ToString(idxQtde), 7);
+                    string QTDE = SetTamanho(Qtde.ToString(formatoQtde), 7);
                     // TA..TP are translated through the rate table loaded in KCMS_AbrirPorta.
                     // Before that call every slot is null, and the check below rejects the sale.
                     string ALIQUO = ConvertAliquota(Aliquota);
-                    string VU = SetTamanho(VlrUntario.ToString(idxUnid), 8);
+                    string VU = SetTamanho(VlrUntario.ToString(formatoUnid), 8);
 
                     bool aliquotaProgramada = false;
 
@@ -2493,19 +2493,19 @@ namespace IT_DRFR
                 Var.UltimoCupom.NrCupom = NrCupom;
                 // The slip belongs to the last card payment (code 4) of the current receipt. With
                 // no card payment it falls back to a plain managerial report.
-                int idxX = Var.UltimoCupom.FormaPGTO.LastIndexOf(4);
+                int idxCartao = Var.UltimoCupom.FormaPGTO.LastIndexOf(4);
 
-                if (idxX >= 0)
+                if (idxCartao >= 0)
                 {
                     string FormaPGTO = SetTamanho(ConvertFormaPGTO(4), 20);
-                    string Valor = SetTamanho(Var.UltimoCupom.Valor[idxX].ToString("0.00"), 12);
+                    string Valor = SetTamanho(Var.UltimoCupom.Valor[idxCartao].ToString("0.00"), 12);
                     string COO = SetTamanho(Var.UltimoCupom.NrCupom.ToString(), 6);
-                    string NrPacelas = SetTamanho(NrParcelas.ToString(), 2);
+                    string Parcelas = SetTamanho(NrParcelas.ToString(), 2);
                     // The value is truncated to 12 characters before the point is removed. 35.90
                     // becomes "3590".
                     Valor = Valor.Replace(".", "");
 
-                    if (res = ReturnDaruma("iCCDAbrirSimplificado_ECF_Daruma", DarumaFramework.iCCDAbrirSimplificado_ECF_Daruma(FormaPGTO, NrPacelas, COO, Valor)))
+                    if (res = ReturnDaruma("iCCDAbrirSimplificado_ECF_Daruma", DarumaFramework.iCCDAbrirSimplificado_ECF_Daruma(FormaPGTO, Parcelas, COO, Valor)))
                     {
                         Var.VinculadoAberto = true;
 
@@ -2927,10 +2927,10 @@ namespace IT_DRFR
 
             // The offsets come from the 1164-character reduction Z record: 80 characters of rate
             // types at 842, and 16x14 taxed totals at 128.
-            string regQueryValue2 = RegQueryValue.Substring(842, 80);
-            string RegQueryValue1 = RegQueryValue.Substring(128, 224);
+            string tiposAliquotas = RegQueryValue.Substring(842, 80);
+            string valoresAliquotas = RegQueryValue.Substring(128, 224);
 
-            getAliquotasTributadas(regQueryValue2, RegQueryValue1);
+            getAliquotasTributadas(tiposAliquotas, valoresAliquotas);
 
             getTotalizadorST_ICMS(RegQueryValue);
             getTotalizadorIsento_ICMS(RegQueryValue);
@@ -3108,18 +3108,18 @@ namespace IT_DRFR
         public override bool KCMS_LerRG_ECF(out List<string> rgs)
         {
             bool resultado = false;
-            string tipo = new string(' ',300);
+            string relatorios = new string(' ',300);
             rgs = new List<string>();
             try
             {
-                resultado = ReturnDaruma("confCadastrar_ECF_Daruma", DarumaFramework.rLerRG_ECF_Daruma(ref tipo));
+                resultado = ReturnDaruma("confCadastrar_ECF_Daruma", DarumaFramework.rLerRG_ECF_Daruma(ref relatorios));
                 string separadorDescricao = Retorna_Separador();
                 
                 if (resultado)
                 {
                     // The list is split on the configured separator. An empty separator gives a
                     // single item containing the whole buffer.
-                    string[] retorno = tipo.Split(separadorDescricao.ToCharArray());
+                    string[] retorno = relatorios.Split(separadorDescricao.ToCharArray());
 
                     for (int i = 0; i < retorno.Length; i++)
                     {
