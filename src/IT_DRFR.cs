@@ -706,7 +706,7 @@ namespace IT_DRFR
                 }
                 else
                 {
-                    ExibeErro(retorno.ToString());
+                    ExibeErro(retorno);
                     Resultado = false;
                 }
             }
@@ -961,7 +961,7 @@ namespace IT_DRFR
                 string tipoAliquota = "";
 
                 string descricao = getDescricaoAliquotaTributada(strAliquota, out codigo, i + 1, out tipoAliquota, out aliquotaProgramada);
-                string numeroTotalizador = ((i + 1).ToString());
+                string numeroTotalizador = (i + 1).ToString();
 
                 // The first slot whose type digit is neither 1 nor 2 ends the scan; setting i to
                 // 16 breaks the loop. Programmed rates are therefore taken to be contiguous from
@@ -1134,7 +1134,7 @@ namespace IT_DRFR
         {
             // The last two digits are the decimals. "00000000012345" becomes "000000000123,45".
             // The comma assumes ConvertValue.ToDecimal parses it as the decimal separator.
-            int cont = (valor.Length);
+            int cont = valor.Length;
             decimal valorRetorno;
 
             if (cont < 3)
@@ -1298,10 +1298,10 @@ namespace IT_DRFR
             if (ReturnDaruma("rStatusImpressora_ECF_Daruma", DarumaFramework.rStatusImpressora_ECF_Daruma(bit)) || bit.Length > 0)
             {
                 string string_bit = bit.ToString(0, bit.Length - 2);
-                string hex = String.Format("{0:D}", string_bit.Substring(byteStatus - 1, 1));
+                string hex = string_bit.Substring(byteStatus - 1, 1);
                 int converter = Convert.ToInt32(hex, 16);
 
-                return Convert.ToInt16(returnByte(converter).ToString().Substring(bitStatus, 1));
+                return Convert.ToInt16(returnByte(converter).Substring(bitStatus, 1));
             }
             else
                 return 0;
@@ -1797,7 +1797,7 @@ namespace IT_DRFR
                 // Which form is used depends on the call.
                 string Vlr = SetTamanho(VlrPago.ToString("0.00"), 13);
                 string Forma = SetTamanho(ConvertFormaPGTO(FormaPGTO), 20);
-                string Adicional = new string(' ', 0);
+                string Adicional = "";
 
                 Thread.Sleep(10);
                 resultado = ReturnDaruma("iCFEfetuarPagamento_ECF_Daruma", DarumaFramework.iCFEfetuarPagamento_ECF_Daruma(Forma, Vlr, Adicional));
@@ -2143,9 +2143,9 @@ namespace IT_DRFR
                             {
                                 if (Linhas[i] != null)
                                 {
-                                    if (Linhas[i].ToString() != "")
+                                    if (Linhas[i] != "")
                                     {
-                                        linha = Linhas[i].ToString();
+                                        linha = Linhas[i];
 
                                         res = ReturnDaruma("iRGImprimirTexto_ECF_Daruma", DarumaFramework.iRGImprimirTexto_ECF_Daruma(linha));
 
@@ -2197,7 +2197,7 @@ namespace IT_DRFR
                 string Vlr = SetTamanho(Valor.ToString("0.00"), 14);
                 string Forma = SetTamanho(ConvertFormaPGTO(1), 16);
 
-                string Adicional = new string(' ', 0);
+                string Adicional = "";
 
                 // Only the value is sent. Forma is computed but not passed.
                 res = ReturnDaruma("iSuprimento_ECF_Daruma", DarumaFramework.iSuprimento_ECF_Daruma(Vlr, Adicional));
@@ -2211,7 +2211,7 @@ namespace IT_DRFR
             try
             {
                 string Vlr = SetTamanho(Valor.ToString("0.00"), 11);
-                string Adicional = new string(' ', 0);
+                string Adicional = "";
                 resultado = ReturnDaruma("iSangria_ECF_Daruma", DarumaFramework.iSangria_ECF_Daruma(Vlr, Adicional));
             }
             catch (Exception ex) { ExibeErro("Erro ao imprimir a Sangria"); }
@@ -2609,11 +2609,11 @@ namespace IT_DRFR
 
         public override bool KCMS_EmitirRecebimentoNaoFiscal(string indiceTotalizador, decimal valorRecebimento, string formaPagto)
         {
-            return this.KCMS_ContraVale(valorRecebimento, indiceTotalizador.ToString(), formaPagto, "");
+            return this.KCMS_ContraVale(valorRecebimento, indiceTotalizador, formaPagto, "");
         }
         public override bool KCMS_EmitirRecebimentoNaoFiscal(string indiceTotalizador, decimal valorRecebimento, int idFormaPagamento)
         {
-            return this.KCMS_ContraVale(valorRecebimento, indiceTotalizador.ToString(), idFormaPagamento.ToString(), "");
+            return this.KCMS_ContraVale(valorRecebimento, indiceTotalizador, idFormaPagamento.ToString(), "");
         }
 
         #endregion
@@ -2670,7 +2670,7 @@ namespace IT_DRFR
                         break;
                 }
             }
-            catch (Exception ex) { Kcms.Log_Events.LogEvents Log = new Kcms.Log_Events.LogEvents(); Log.Save(ex); }
+            catch (Exception ex) { Log.Save(ex); }
             return resultado;
         }
         public override bool KCMS_EmitirLMFC(string CRZInicial, string CRZFinal, out string caminhoArquivo, enmTipoImpressao tipoImp)
@@ -2712,7 +2712,7 @@ namespace IT_DRFR
                         break;
                 }
             }
-            catch (Exception ex) { Kcms.Log_Events.LogEvents Log = new Kcms.Log_Events.LogEvents(); Log.Save(ex); }
+            catch (Exception ex) { Log.Save(ex); }
             return resultado;
         }
         public override bool KCMS_EmitirLMFS(DateTime dataInicial, DateTime dataFinal, out string caminhoArquivo, enmTipoImpressao tipoImp)
@@ -2762,7 +2762,7 @@ namespace IT_DRFR
                         break;
                 }
             }
-            catch (Exception ex) { Kcms.Log_Events.LogEvents Log = new Kcms.Log_Events.LogEvents(); Log.Save(ex); }
+            catch (Exception ex) { Log.Save(ex); }
             return resultado;
         }
 
@@ -2807,7 +2807,7 @@ namespace IT_DRFR
                         break;
                 }
             }
-            catch (Exception ex) { Kcms.Log_Events.LogEvents Log = new Kcms.Log_Events.LogEvents(); Log.Save(ex); }
+            catch (Exception ex) { Log.Save(ex); }
             // In this overload the target path is always returned, even when the read or the move
             // failed.
             caminhoArquivo = path;
@@ -2820,9 +2820,8 @@ namespace IT_DRFR
         {
             try
             {
-                string data = new StringBuilder().Append(' ', 8).ToString();
-                string hora = new StringBuilder().Append(' ', 6).ToString();
-                DateTime strRetorno = DateTime.MinValue;
+                string data = new string(' ', 8);
+                string hora = new string(' ', 6);
 
                 ReturnDaruma("rDataHoraImpressora_ECF_Daruma", DarumaFramework.rDataHoraImpressora_ECF_Daruma(ref data, ref hora));
 
@@ -2831,9 +2830,7 @@ namespace IT_DRFR
                 data = data.Insert(2, "/").Insert(5, "/");
                 hora = hora.Insert(2, ":").Insert(5, ":");
 
-                strRetorno = Convert.ToDateTime(data + " " + hora);
-
-                return strRetorno;
+                return Convert.ToDateTime(data + " " + hora);
             }
             catch (Exception ex) { return new DateTime(); }
         }
@@ -2960,10 +2957,8 @@ namespace IT_DRFR
             try
             {
                 string data = new string('0', 6);
-                string dtMovto = "70";
-                DateTime strRetorno = DateTime.MinValue;
 
-                ReturnDaruma("rRetornarInformacao_ECF_Daruma", DarumaFramework.rRetornarInformacao_ECF_Daruma(dtMovto, ref data));
+                ReturnDaruma("rRetornarInformacao_ECF_Daruma", DarumaFramework.rRetornarInformacao_ECF_Daruma("70", ref data));
 
                 // "000000" means there is no open movement day, and then the date of the last
                 // reduction Z is used.
@@ -2971,9 +2966,7 @@ namespace IT_DRFR
                     return KCMS_retornaDataMovUltimaRedZ();
 
                 data = data.Insert(2, "/").Insert(5, "/");
-                strRetorno = Convert.ToDateTime(data);
-
-                return strRetorno;
+                return Convert.ToDateTime(data);
             }
             catch (Exception ex) { return new DateTime(); }
         }
@@ -2985,7 +2978,7 @@ namespace IT_DRFR
         public override DateTime KCMS_retornaDataMovUltimaRedZ()
         {
             string RegQueryValue = new string(' ', 1164);
-            DateTime result = Convert.ToDateTime("01/01/0001");
+            DateTime result = DateTime.MinValue;
 
             bool res = false;
 
