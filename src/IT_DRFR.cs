@@ -17,7 +17,6 @@ namespace IT_DRFR
 
         #region "Variaveis"
         List<stcTotalizador> Totalizadores = new List<stcTotalizador>();
-        bool WasRegisteredByXMLCofig = false;
         //NÃO ALTERAR ORDEM!!!
         string[] AliquotasProgramadas = new string[16];
         Kcms.Log_Events.LogEvents Log = new Kcms.Log_Events.LogEvents();
@@ -182,7 +181,7 @@ namespace IT_DRFR
             // The reply to info 125 is 16 entries of 5 characters: a type digit and a 4-digit
             // rate. Type 0 becomes "I" and type 1 becomes "S", for example "01800" gives "I1800".
             // Any other type leaves the slot empty, since null+null concatenates to "".
-            for (i = 0; i < 16; i++)
+            for (i = 0; i < AliquotasProgramadas.Length; i++)
             {
                 string str = RegQueryValue.Substring(i * 5, 5);
                 string t = str.Substring(0, 1);
@@ -655,7 +654,6 @@ namespace IT_DRFR
             int StatusFiscal = 0;
             string retorno = string.Empty;
             StringBuilder strLastErrorDescription = new StringBuilder(200);
-            StringBuilder strBuffer = new StringBuilder(200);
             if (ValorRetornoImpressora != 1)
             {
                 switch (ValorRetornoImpressora.ToString())
@@ -1290,7 +1288,6 @@ namespace IT_DRFR
         int verificaStatus(int byteStatus, int bitStatus)
         {
             StringBuilder bit = new StringBuilder(16);
-            bool result = false;
 
             // The || lets a failed call still be parsed when the buffer holds data. A buffer
             // shorter than 2 characters makes ToString throw, and so does a byteStatus past its
@@ -2020,8 +2017,8 @@ namespace IT_DRFR
                     string strTotalizador;
                     decimal valor;
                     // Sums the 20 non-fiscal totalizers in 14-character steps: 0, 14, ... 266. The
-                    // loop stops at 280, the exact length of strNaoFis.
-                    for (x = 0; x < 280; x += tam)
+                    // loop stops at the end of strNaoFis, 280 characters.
+                    for (x = 0; x < strNaoFis.Length; x += tam)
                     {
                         strTotalizador = strNaoFis.Substring(x, tam);
                         valor = strTotalizador.ToDecimalOrDefault(2);
@@ -2915,7 +2912,6 @@ namespace IT_DRFR
         /// <returns>Lista de Totalizadores de Vendas</returns>
         public override List<stcTotalizador> KCMS_retornaTotalizadoresUltimaRZ()
         {
-            List<string> totNaoFiscais = new List<string>();
             Totalizadores = new List<stcTotalizador>();
 
             string RegQueryValue = new string(' ', 1164);
