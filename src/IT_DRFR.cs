@@ -690,7 +690,7 @@ namespace IT_DRFR
                 }
 
                 DarumaFramework.rStatusUltimoCmdInt_ECF_Daruma(ref StatusImpressora, ref StatusFiscal);
-                //Tem prioridade erros da impressora em vez dos do hospital
+                //Tem prioridade erros da impressora em vez dos do status fiscal
                 if (StatusImpressora > 0)
                 {
                     TrataNumeroErro(StatusImpressora);
@@ -2303,7 +2303,7 @@ namespace IT_DRFR
 
                 try
                 {
-                    //Cria pasta para salvar os arquivos de LMFC
+                    //Cria pasta para salvar os arquivos da NFP
                     if (!Directory.Exists(checkPath))
                     {
                         Directory.CreateDirectory(checkPath);
