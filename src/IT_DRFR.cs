@@ -1119,8 +1119,8 @@ namespace IT_DRFR
             // The summed value is turned back into a digit string with separators removed, because
             // addTotalizador runs getValor again. 123.45 becomes "12345" and then 123.45 again.
             // This only holds if ToString writes exactly two decimals.
-            string serie = Kcms.Class.ConvertValue.ToString(valor).Replace(".", "").Replace(",", "");
-            addTotalizador("Oper. Não Fiscais", serie, "OPNF", "", "");
+            string digitos = Kcms.Class.ConvertValue.ToString(valor).Replace(".", "").Replace(",", "");
+            addTotalizador("Oper. Não Fiscais", digitos, "OPNF", "", "");
         }
 
         /// <summary>
